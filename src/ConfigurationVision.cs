@@ -44,12 +44,14 @@ namespace VICVAPI
         }
 
         /// <summary>
-        /// Pads VisionParams up to four cameras so that Clone and per-camera indexing 0..3 are
-        /// valid. Existing entries are kept, and any beyond four are left as they are.
+        /// Pads VisionParams up to four cameras, and each camera's search points up to three, so
+        /// that Clone and per-camera indexing 0..3 are valid. Existing entries are kept.
         /// </summary>
         private void InitParamsClass()
         {
             this.DisParam.InitParamsClass();
+            foreach (ConfigVision item in this.VisionParams)
+                item.InitParamsClass();
             while (this.VisionParams.Count < 4)
             {
                 ConfigVision configVision = new ConfigVision();
