@@ -150,7 +150,7 @@ namespace VICVAPI
         }
         /// <summary>
         /// Each of the three rows is two cells high. The outer rows add 1.5 string gaps and the
-        /// middle row adds 2; defaults give 2522 and 2537 px.
+        /// middle row adds 2; defaults give 2530 and 2537 px.
         /// </summary>
         [XmlIgnore]
         public int CutH0
@@ -288,9 +288,6 @@ namespace VICVAPI
 
        
 
-        /// <summary>
-        /// StuffArea_Thresh through ComBusWidth are not copied, so a clone keeps their defaults.
-        /// </summary>
         public ParametersDistances Clone()
         {
             ParametersDistances cloneDistances = new ParametersDistances();
@@ -330,6 +327,16 @@ namespace VICVAPI
             cloneDistances.MBottom = MBottom;
             cloneDistances.MLeft = MLeft;
             cloneDistances.MRight = MRight;
+
+            cloneDistances.StuffArea_Thresh = StuffArea_Thresh;
+            cloneDistances.StuffMargenX = StuffMargenX;
+            cloneDistances.StuffBinM = StuffBinM;
+            cloneDistances.StuffBinP = StuffBinP;
+            cloneDistances.BusOffset = BusOffset;
+            cloneDistances.BusWidth = BusWidth;
+            cloneDistances.Bus2CellL = Bus2CellL;
+            cloneDistances.Bus2CellR = Bus2CellR;
+            cloneDistances.ComBusWidth = ComBusWidth;
 
             return cloneDistances;
         }
