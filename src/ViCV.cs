@@ -215,8 +215,7 @@ namespace VICVAPI
 
 
         /// <summary>
-        /// Exceptions are only logged and true is always returned, so callers cannot detect a
-        /// failure here.
+        /// Returns false on an exception, as ProcessMosaic does.
         /// </summary>
         public bool ProcessBarrelCorrection()
         {
@@ -227,6 +226,7 @@ namespace VICVAPI
             catch (Exception e)
             {
                 Debug.WriteLine(e.Message);
+                return false;
             }
             return true;
 
