@@ -161,7 +161,10 @@ namespace VICVAPI
                 if (check_defect)
                     GetDefects(defect_count);
                 if(check_bus)
+                {
                     GetBuses(bus_count);
+                    GetComBusPosition();
+                }
             }
         }
         private void GetDistances()
