@@ -10,7 +10,7 @@ namespace VICVAPI.Tests
     [Collection("VICV.dll")]
     public class CameraTests
     {
-        // Hands a pinned copy of the buffer's address to call, then lets it go.
+        // Pins the buffer, hands its address to call, then lets it go.
         internal static void Pinned(Array buffer, Action<IntPtr> call)
         {
             GCHandle handle = GCHandle.Alloc(buffer, GCHandleType.Pinned);
