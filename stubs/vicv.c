@@ -122,13 +122,13 @@ static int mosaic_step(int i, int step)
         }
 
     /* Cameras 3, 2, 1, 0 from the left, as ParametersDistances.TotalW adds its columns. */
-    int left = 0;
+    int left = 0, top = strip_top(step);
     for (int k = i + 1; k < 4; k++)
         left += cams[k].set[6][0];
     for (int y = 0; mosaic && y < th && y < strip_h[step]; y++)
         for (int x = 0; x < tw && left + x < total_w; x++) {
             byte *src = cam->tile + ((size_t)y * tw + x) * ch;
-            byte *dst = mosaic + (size_t)(strip_top(step) + y) * stride() + (left + x) * 3;
+            byte *dst = mosaic + (size_t)(top + y) * stride() + (left + x) * 3;
             for (int c = 0; c < 3; c++)
                 dst[c] = src[c < ch ? c : ch - 1];
         }
