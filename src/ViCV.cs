@@ -41,10 +41,18 @@ namespace VICVAPI
             data[3] = flip;
             data[4] = wo;
             data[5] = ho;
-            // UnsafeAddrOfPinnedArrayElement does not pin the array. The address is used only
-            // during the synchronous SetData call that follows.
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(1, pData);
+            // UnsafeAddrOfPinnedArrayElement does not pin the array, so each buffer is pinned
+            // until the native call that uses its address returns.
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(1, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
 
         }
 
@@ -54,8 +62,16 @@ namespace VICVAPI
             data[0] = kx;
             data[1] = ky;
            
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(2, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(2, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
         /// <summary>
         /// Both arrays need at least three points. They are packed per box as TL.x, TL.y, BR.x,
@@ -77,8 +93,16 @@ namespace VICVAPI
             data[10] = ptBR[2].X;
             data[11] = ptBR[2].Y;
            
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(3, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(3, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         public void SetSearchParams(int s_offset, int s_boxw, int s_boxh, int fill_offset)
@@ -89,8 +113,16 @@ namespace VICVAPI
             data[2] = s_boxh;
             data[3] = fill_offset;
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(4, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(4, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         public void SetImageProcessParams(int grayCh,int grayHalf,int itCloseWhole, int itHalf)
@@ -101,8 +133,16 @@ namespace VICVAPI
             data[2] = itCloseWhole;
             data[3] = itHalf;
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(5, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(5, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         public void SetCutWHParams(int tw, int th0, int th1, int th2)
@@ -113,8 +153,16 @@ namespace VICVAPI
             data[2] = th1;
             data[3] = th2;
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(6, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(6, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         public void SetMarginParams(int top,int bottom,int left,int right)
@@ -125,8 +173,16 @@ namespace VICVAPI
             data[2] = left;
             data[3] = right;
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(7, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(7, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         public void SetBoardType(int bus_count, int cell_count, int wholehalf,int evapoe)
@@ -137,8 +193,16 @@ namespace VICVAPI
             data[2] = wholehalf;
             data[3] = evapoe;
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(8, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(8, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         /// <summary>
@@ -154,8 +218,16 @@ namespace VICVAPI
             data[4] = half_dis;
             data[5] = check_distances?1.0f:-1.0f;
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(9, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(9, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
 
         public void SetOriginalParameters(float op_mmp,float op_cellW,float op_cellH,float op_cellM)
@@ -166,8 +238,16 @@ namespace VICVAPI
             data[2] = op_cellH;
             data[3] = op_cellM;
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(10, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(10, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
         public void SetInspectionCellParams(float areaThresh,float margenx, float binm, float binp,float busOffset, float busWidth, bool check_defect)
         {
@@ -180,8 +260,16 @@ namespace VICVAPI
             data[5] = busWidth;
             data[6] = check_defect ? 1.0f : -1.0f;
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            SetData(20, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                SetData(20, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
         public void SetImageData(IntPtr data)
         {
@@ -204,8 +292,16 @@ namespace VICVAPI
         {
             int[] data = new int[8];
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-            GetData(50, pData);
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                GetData(50, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
 
             TL.X = data[0];
             TL.Y = data[1];
@@ -243,8 +339,16 @@ namespace VICVAPI
                 Debug.WriteLine("Camera " + ID.ToString() + " Before Mosaic:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff"));
                 int[] data = new int[4];
                 data[0] = step;
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                Process(ID+100, pData);
+                GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+                try
+                {
+                    IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
+                    Process(ID+100, pData);
+                }
+                finally
+                {
+                    handle.Free();
+                }
                 Debug.WriteLine("Camera " + ID.ToString() + " After Mosaic:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff"));
             }
             catch (Exception e)

@@ -74,8 +74,16 @@ namespace VICVAPI
             // DyHalf goes to the native side here, so changing it after InitParams leaves
             // GetDataHalf locking a band the library was not told about.
             pi[4] = DyHalf;
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi, 0);
-            SetData(1, pData);
+            GCHandle handle = GCHandle.Alloc(pi, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi, 0);
+                SetData(1, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
         
         /// <summary>
@@ -116,8 +124,16 @@ namespace VICVAPI
             pi[0] = step;
             // Step is kept so that later result reads know which strip's y offset to add.
             Step = step;
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi, 0);
-            return Process(0, pData);
+            GCHandle handle = GCHandle.Alloc(pi, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi, 0);
+                return Process(0, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
         public bool GetDataBitmap(int row) // 0 : H1, 1: H2, 2: H3
         {
@@ -173,33 +189,41 @@ namespace VICVAPI
             // reuses it, so it must also fit the Y count.
             int[] pi_dis = new int[CellCountX * 8 + 20];
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_dis, 0);
-            GetData(10, pData);
-            int y = 0;
-            if (Step == 1)
-                y = H1;
-            else if (Step == 2)
-                y = H1 + H2;
+            GCHandle handle = GCHandle.Alloc(pi_dis, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_dis, 0);
+                GetData(10, pData);
+                int y = 0;
+                if (Step == 1)
+                    y = H1;
+                else if (Step == 2)
+                    y = H1 + H2;
 
-            // With 12 cells there are 22 X gaps, or 20 when WholeHalf is nonzero.
-            int lenX = (CellCountX - 1) * 2;
-            if (WholeHalf != 0)
-                lenX -= 2;
-            for (int i = 0; i < lenX; i++)
-            {
-                // Each gap comes as four ints (x, y, w, h). Only y is shifted, by the top of the
-                // strip for the current Step, to place it in the whole-module bitmap.
-                Rectangle r = new Rectangle(pi_dis[4 * i + 0], pi_dis[4 * i + 1] + y, pi_dis[4 * i + 2], pi_dis[4 * i + 3]);
-                X_dis.Add(r);
+                // With 12 cells there are 22 X gaps, or 20 when WholeHalf is nonzero.
+                int lenX = (CellCountX - 1) * 2;
+                if (WholeHalf != 0)
+                    lenX -= 2;
+                for (int i = 0; i < lenX; i++)
+                {
+                    // Each gap comes as four ints (x, y, w, h). Only y is shifted, by the top of the
+                    // strip for the current Step, to place it in the whole-module bitmap.
+                    Rectangle r = new Rectangle(pi_dis[4 * i + 0], pi_dis[4 * i + 1] + y, pi_dis[4 * i + 2], pi_dis[4 * i + 3]);
+                    X_dis.Add(r);
+                }
+                GetData(20, pData);
+                lenX = CellCountX * 2;
+                // Step 2 reads only one row of Y gaps, 12 for 12 cells, where the other steps read 24.
+                if (Step == 2) lenX = CellCountX;
+                for (int i = 0; i < lenX; i++)
+                {
+                    Rectangle r = new Rectangle(pi_dis[4 * i + 0], pi_dis[4 * i + 1] + y, pi_dis[4 * i + 2], pi_dis[4 * i + 3]);
+                    Y_dis.Add(r);
+                }
             }
-            GetData(20, pData);
-            lenX = CellCountX * 2;
-            // Step 2 reads only one row of Y gaps, 12 for 12 cells, where the other steps read 24.
-            if (Step == 2) lenX = CellCountX;
-            for (int i = 0; i < lenX; i++)
+            finally
             {
-                Rectangle r = new Rectangle(pi_dis[4 * i + 0], pi_dis[4 * i + 1] + y, pi_dis[4 * i + 2], pi_dis[4 * i + 3]);
-                Y_dis.Add(r);
+                handle.Free();
             }
         }
         private void GetDefects(int defect_count)
@@ -217,8 +241,16 @@ namespace VICVAPI
                     // The 20 spare floats give room if the native side writes a little past the
                     // counted points.
                     float[] pi_points = new float[defect_count * 3 + 20];
-                    IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_points, 0);
-                    GetData(210, pData);
+                    GCHandle handle = GCHandle.Alloc(pi_points, GCHandleType.Pinned);
+                    try
+                    {
+                        IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_points, 0);
+                        GetData(210, pData);
+                    }
+                    finally
+                    {
+                        handle.Free();
+                    }
                     for (int i = 0; i < defect_count; i++)
                     {
                         float x = pi_points[3 * i + 0];
@@ -250,8 +282,16 @@ namespace VICVAPI
             if (bus_count > 0)
             {
                 float[] pi_points = new float[bus_count * 3 + 20];
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_points, 0);
-                GetData(220, pData);
+                GCHandle handle = GCHandle.Alloc(pi_points, GCHandleType.Pinned);
+                try
+                {
+                    IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_points, 0);
+                    GetData(220, pData);
+                }
+                finally
+                {
+                    handle.Free();
+                }
                 for (int i = 0; i < bus_count; i++)
                 {
                     float xs = pi_points[3 * i + 0];
@@ -268,8 +308,16 @@ namespace VICVAPI
         {
             int[] pi_counts = new int[8]; // defect_count, bus_count
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_counts, 0);
-            GetData(200, pData);
+            GCHandle handle = GCHandle.Alloc(pi_counts, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_counts, 0);
+                GetData(200, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
 
             defect_count = pi_counts[0];
             bus_count = pi_counts[1];
@@ -279,8 +327,16 @@ namespace VICVAPI
         {
             int[] pi_args = new int[8]; // com_bus_list
 
-            IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_args, 0);
-            GetData(300, pData);
+            GCHandle handle = GCHandle.Alloc(pi_args, GCHandleType.Pinned);
+            try
+            {
+                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_args, 0);
+                GetData(300, pData);
+            }
+            finally
+            {
+                handle.Free();
+            }
 
             // The first entry is always added, even when it is zero. The second is added only when
             // it is positive.
