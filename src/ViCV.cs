@@ -41,18 +41,7 @@ namespace VICVAPI
             data[3] = flip;
             data[4] = wo;
             data[5] = ho;
-            // UnsafeAddrOfPinnedArrayElement does not pin the array, so each buffer is pinned
-            // until the native call that uses its address returns.
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(1, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 1, data);
 
         }
 
@@ -62,16 +51,7 @@ namespace VICVAPI
             data[0] = kx;
             data[1] = ky;
            
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(2, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 2, data);
         }
         /// <summary>
         /// Both arrays need at least three points. They are packed per box as TL.x, TL.y, BR.x,
@@ -93,16 +73,7 @@ namespace VICVAPI
             data[10] = ptBR[2].X;
             data[11] = ptBR[2].Y;
            
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(3, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 3, data);
         }
 
         public void SetSearchParams(int s_offset, int s_boxw, int s_boxh, int fill_offset)
@@ -113,16 +84,7 @@ namespace VICVAPI
             data[2] = s_boxh;
             data[3] = fill_offset;
 
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(4, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 4, data);
         }
 
         public void SetImageProcessParams(int grayCh,int grayHalf,int itCloseWhole, int itHalf)
@@ -133,16 +95,7 @@ namespace VICVAPI
             data[2] = itCloseWhole;
             data[3] = itHalf;
 
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(5, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 5, data);
         }
 
         public void SetCutWHParams(int tw, int th0, int th1, int th2)
@@ -153,16 +106,7 @@ namespace VICVAPI
             data[2] = th1;
             data[3] = th2;
 
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(6, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 6, data);
         }
 
         public void SetMarginParams(int top,int bottom,int left,int right)
@@ -173,16 +117,7 @@ namespace VICVAPI
             data[2] = left;
             data[3] = right;
 
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(7, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 7, data);
         }
 
         public void SetBoardType(int bus_count, int cell_count, int wholehalf,int evapoe)
@@ -193,16 +128,7 @@ namespace VICVAPI
             data[2] = wholehalf;
             data[3] = evapoe;
 
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(8, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 8, data);
         }
 
         /// <summary>
@@ -218,16 +144,7 @@ namespace VICVAPI
             data[4] = half_dis;
             data[5] = check_distances?1.0f:-1.0f;
 
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(9, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 9, data);
         }
 
         public void SetOriginalParameters(float op_mmp,float op_cellW,float op_cellH,float op_cellM)
@@ -238,16 +155,7 @@ namespace VICVAPI
             data[2] = op_cellH;
             data[3] = op_cellM;
 
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(10, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 10, data);
         }
         public void SetInspectionCellParams(float areaThresh,float margenx, float binm, float binp,float busOffset, float busWidth, bool check_defect)
         {
@@ -260,16 +168,7 @@ namespace VICVAPI
             data[5] = busWidth;
             data[6] = check_defect ? 1.0f : -1.0f;
 
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                SetData(20, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 20, data);
         }
         public void SetImageData(IntPtr data)
         {
@@ -292,16 +191,7 @@ namespace VICVAPI
         {
             int[] data = new int[8];
 
-            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                GetData(50, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(GetData, 50, data);
 
             TL.X = data[0];
             TL.Y = data[1];
@@ -339,16 +229,7 @@ namespace VICVAPI
                 Debug.WriteLine("Camera " + ID.ToString() + " Before Mosaic:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff"));
                 int[] data = new int[4];
                 data[0] = step;
-                GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
-                try
-                {
-                    IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(data, 0);
-                    Process(ID+100, pData);
-                }
-                finally
-                {
-                    handle.Free();
-                }
+                VIcvApi.CallPinned(Process, ID+100, data);
                 Debug.WriteLine("Camera " + ID.ToString() + " After Mosaic:" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff"));
             }
             catch (Exception e)
@@ -444,6 +325,22 @@ namespace VICVAPI
             if (functionPointer == IntPtr.Zero)
                 return null;
             return  Marshal.GetDelegateForFunctionPointer(functionPointer, t);
+        }
+
+        /// <summary>
+        /// Calls fn with the address of data, keeping the array pinned until fn returns.
+        /// </summary>
+        internal static int CallPinned(pfnVIcvApi fn, int flag, Array data)
+        {
+            GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try
+            {
+                return fn(flag, Marshal.UnsafeAddrOfPinnedArrayElement(data, 0));
+            }
+            finally
+            {
+                handle.Free();
+            }
         }
     }
 }

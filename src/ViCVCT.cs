@@ -74,16 +74,7 @@ namespace VICVAPI
             // DyHalf goes to the native side here, so changing it after InitParams leaves
             // GetDataHalf locking a band the library was not told about.
             pi[4] = DyHalf;
-            GCHandle handle = GCHandle.Alloc(pi, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi, 0);
-                SetData(1, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(SetData, 1, pi);
         }
         
         /// <summary>
@@ -124,16 +115,7 @@ namespace VICVAPI
             pi[0] = step;
             // Step is kept so that later result reads know which strip's y offset to add.
             Step = step;
-            GCHandle handle = GCHandle.Alloc(pi, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi, 0);
-                return Process(0, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            return VIcvApi.CallPinned(Process, 0, pi);
         }
         public bool GetDataBitmap(int row) // 0 : H1, 1: H2, 2: H3
         {
@@ -189,41 +171,32 @@ namespace VICVAPI
             // reuses it, so it must also fit the Y count.
             int[] pi_dis = new int[CellCountX * 8 + 20];
 
-            GCHandle handle = GCHandle.Alloc(pi_dis, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_dis, 0);
-                GetData(10, pData);
-                int y = 0;
-                if (Step == 1)
-                    y = H1;
-                else if (Step == 2)
-                    y = H1 + H2;
+            VIcvApi.CallPinned(GetData, 10, pi_dis);
+            int y = 0;
+            if (Step == 1)
+                y = H1;
+            else if (Step == 2)
+                y = H1 + H2;
 
-                // With 12 cells there are 22 X gaps, or 20 when WholeHalf is nonzero.
-                int lenX = (CellCountX - 1) * 2;
-                if (WholeHalf != 0)
-                    lenX -= 2;
-                for (int i = 0; i < lenX; i++)
-                {
-                    // Each gap comes as four ints (x, y, w, h). Only y is shifted, by the top of the
-                    // strip for the current Step, to place it in the whole-module bitmap.
-                    Rectangle r = new Rectangle(pi_dis[4 * i + 0], pi_dis[4 * i + 1] + y, pi_dis[4 * i + 2], pi_dis[4 * i + 3]);
-                    X_dis.Add(r);
-                }
-                GetData(20, pData);
-                lenX = CellCountX * 2;
-                // Step 2 reads only one row of Y gaps, 12 for 12 cells, where the other steps read 24.
-                if (Step == 2) lenX = CellCountX;
-                for (int i = 0; i < lenX; i++)
-                {
-                    Rectangle r = new Rectangle(pi_dis[4 * i + 0], pi_dis[4 * i + 1] + y, pi_dis[4 * i + 2], pi_dis[4 * i + 3]);
-                    Y_dis.Add(r);
-                }
-            }
-            finally
+            // With 12 cells there are 22 X gaps, or 20 when WholeHalf is nonzero.
+            int lenX = (CellCountX - 1) * 2;
+            if (WholeHalf != 0)
+                lenX -= 2;
+            for (int i = 0; i < lenX; i++)
             {
-                handle.Free();
+                // Each gap comes as four ints (x, y, w, h). Only y is shifted, by the top of the
+                // strip for the current Step, to place it in the whole-module bitmap.
+                Rectangle r = new Rectangle(pi_dis[4 * i + 0], pi_dis[4 * i + 1] + y, pi_dis[4 * i + 2], pi_dis[4 * i + 3]);
+                X_dis.Add(r);
+            }
+            VIcvApi.CallPinned(GetData, 20, pi_dis);
+            lenX = CellCountX * 2;
+            // Step 2 reads only one row of Y gaps, 12 for 12 cells, where the other steps read 24.
+            if (Step == 2) lenX = CellCountX;
+            for (int i = 0; i < lenX; i++)
+            {
+                Rectangle r = new Rectangle(pi_dis[4 * i + 0], pi_dis[4 * i + 1] + y, pi_dis[4 * i + 2], pi_dis[4 * i + 3]);
+                Y_dis.Add(r);
             }
         }
         private void GetDefects(int defect_count)
@@ -241,16 +214,7 @@ namespace VICVAPI
                     // The 20 spare floats give room if the native side writes a little past the
                     // counted points.
                     float[] pi_points = new float[defect_count * 3 + 20];
-                    GCHandle handle = GCHandle.Alloc(pi_points, GCHandleType.Pinned);
-                    try
-                    {
-                        IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_points, 0);
-                        GetData(210, pData);
-                    }
-                    finally
-                    {
-                        handle.Free();
-                    }
+                    VIcvApi.CallPinned(GetData, 210, pi_points);
                     for (int i = 0; i < defect_count; i++)
                     {
                         float x = pi_points[3 * i + 0];
@@ -282,16 +246,7 @@ namespace VICVAPI
             if (bus_count > 0)
             {
                 float[] pi_points = new float[bus_count * 3 + 20];
-                GCHandle handle = GCHandle.Alloc(pi_points, GCHandleType.Pinned);
-                try
-                {
-                    IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_points, 0);
-                    GetData(220, pData);
-                }
-                finally
-                {
-                    handle.Free();
-                }
+                VIcvApi.CallPinned(GetData, 220, pi_points);
                 for (int i = 0; i < bus_count; i++)
                 {
                     float xs = pi_points[3 * i + 0];
@@ -308,16 +263,7 @@ namespace VICVAPI
         {
             int[] pi_counts = new int[8]; // defect_count, bus_count
 
-            GCHandle handle = GCHandle.Alloc(pi_counts, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_counts, 0);
-                GetData(200, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(GetData, 200, pi_counts);
 
             defect_count = pi_counts[0];
             bus_count = pi_counts[1];
@@ -327,16 +273,7 @@ namespace VICVAPI
         {
             int[] pi_args = new int[8]; // com_bus_list
 
-            GCHandle handle = GCHandle.Alloc(pi_args, GCHandleType.Pinned);
-            try
-            {
-                IntPtr pData = Marshal.UnsafeAddrOfPinnedArrayElement(pi_args, 0);
-                GetData(300, pData);
-            }
-            finally
-            {
-                handle.Free();
-            }
+            VIcvApi.CallPinned(GetData, 300, pi_args);
 
             // The first entry is always added, even when it is zero. The second is added only when
             // it is positive.
