@@ -80,14 +80,14 @@ namespace VICVAPI
                 return configurationVision;
             }
 
-            ConfigurationVision configurationVision1 = XmlCfgHelper.XmlDeserializeFromFile<ConfigurationVision>(xmlfile, Encoding.UTF8);
+            ConfigurationVision loadedConfiguration = XmlCfgHelper.XmlDeserializeFromFile<ConfigurationVision>(xmlfile, Encoding.UTF8);
             // XmlFile is XmlIgnore, so it must be set again after deserializing or Save would
             // write to an empty path.
-            configurationVision1.XmlFile = xmlfile;
+            loadedConfiguration.XmlFile = xmlfile;
             // A file holding fewer than four cameras or fewer than three search points per camera
             // is padded here, before any caller indexes into them.
-            configurationVision1.afterLoad();
-            return configurationVision1;
+            loadedConfiguration.afterLoad();
+            return loadedConfiguration;
         }
 
         private void afterLoad()
