@@ -179,10 +179,10 @@ namespace VICVAPI
                 y = H1 + H2;
 
             // With 12 cells there are 22 X gaps, or 20 when WholeHalf is nonzero.
-            int lenX = (CellCountX - 1) * 2;
+            int gapCount = (CellCountX - 1) * 2;
             if (WholeHalf != 0)
-                lenX -= 2;
-            for (int i = 0; i < lenX; i++)
+                gapCount -= 2;
+            for (int i = 0; i < gapCount; i++)
             {
                 // Each gap comes as four ints (x, y, w, h). Only y is shifted, by the top of the
                 // strip for the current Step, to place it in the whole-module bitmap.
@@ -190,10 +190,10 @@ namespace VICVAPI
                 X_dis.Add(r);
             }
             VIcvApi.CallPinned(GetData, 20, pi_dis);
-            lenX = CellCountX * 2;
+            gapCount = CellCountX * 2;
             // Step 2 reads only one row of Y gaps, 12 for 12 cells, where the other steps read 24.
-            if (Step == 2) lenX = CellCountX;
-            for (int i = 0; i < lenX; i++)
+            if (Step == 2) gapCount = CellCountX;
+            for (int i = 0; i < gapCount; i++)
             {
                 Rectangle r = new Rectangle(pi_dis[4 * i + 0], pi_dis[4 * i + 1] + y, pi_dis[4 * i + 2], pi_dis[4 * i + 3]);
                 Y_dis.Add(r);
